@@ -51,14 +51,14 @@ namespace RegistryPlugin.AppCompatFlags
                             return outPos;
                         var token = BitConverter.ToUInt16(data, pos);
                         pos += 2;
-                        var l = 12;
+                        var lengthBits = 12;
                         // Offset bits shrink from 12 as the chunk's output grows past 16 bytes,
                         // and length bits widen to match. Example: with 100 bytes already out, 99
-                        // takes 3 halvings to drop below 16, so l is 9.
+                        // takes 3 halvings to drop below 16, so lengthBits is 9.
                         for (var t = outPos - chunkOutStart - 1; t >= 0x10; t >>= 1)
-                            l--;
-                        var disp = (token >> l) + 1;
-                        var len  = (token & ((1 << l) - 1)) + 3;
+                            lengthBits--;
+                        var disp = (token >> lengthBits) + 1;
+                        var len  = (token & ((1 << lengthBits) - 1)) + 3;
                         // A displacement may only reach back into bytes this chunk has already
                         // written, never into earlier chunks.
                         if (disp > outPos - chunkOutStart)
