@@ -52,8 +52,8 @@ namespace RegistryPlugin.AppCompatFlags
                         var token = BitConverter.ToUInt16(data, pos);
                         pos += 2;
                         var lengthBits = 12;
-                        // Offset bits shrink from 12 as the chunk's output grows past 16 bytes,
-                        // and length bits widen to match. Example: with 100 bytes already out, 99
+                        // Length bits shrink from 12 as the chunk's output grows past 16 bytes,
+                        // and offset bits widen to match. Example: with 100 bytes already out, 99
                         // takes 3 halvings to drop below 16, so lengthBits is 9.
                         for (var t = outPos - chunkOutStart - 1; t >= 0x10; t >>= 1)
                             lengthBits--;
